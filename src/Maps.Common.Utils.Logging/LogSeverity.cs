@@ -1,0 +1,10 @@
+namespace Maps.Common.Utils.Logging
+{
+    public enum LogSeverity
+    {
+        Error,
+        Warning,
+        Information,
+        Verbose
+    }
+}
