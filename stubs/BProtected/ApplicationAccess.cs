@@ -7,7 +7,7 @@ namespace LicenceManagement.BProtected.Service
 {
     public class ApplicationAccess : IDisposable
     {
-        public const int ProductNotRegistered = -2147214454;
+        private const int ProductNotRegistered = -2147214454;
 
         public struct LicenceProperties
         {
