@@ -18,7 +18,7 @@ namespace Rendario.Applications.Perseus.Licensing
         {
             foreach (LicenseOptionName option in externalLicensing.Options)
             {
-                LicensedOptions.Add(new Maps.Plugins.Interfaces.Services.LicenseService.LicenseOption(option));
+                LicensedOptions.Add(new LicenseOption(option));
             }
             if (externalLicensing.Options.Count() > 0)
             {

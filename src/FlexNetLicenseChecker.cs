@@ -41,7 +41,7 @@ namespace Rendario.Applications.Perseus.Licensing
             {
                 // The message is passed through unchanged; ErrorName is kept so callers can log a
                 // code per option.
-                throw new FlexNetValidationException(string.Format("{0}", ex.Message), ex.ErrorName, ex);
+                throw new FlexNetValidationException(ex.Message, ex.ErrorName, ex);
             }
         }
         public FlexWarning? LastWarning
