@@ -30,13 +30,13 @@ namespace Rendario.Applications.Perseus.Licensing
                 // all options.
                 throw new InvalidOperationException("No AppData path provided.");
             }
-            var srzString = new StringBuilder();
+            var content = new StringBuilder();
             foreach (var option in enabledOptions)
             {
-                srzString.Append(option);
-                srzString.AppendLine();
+                content.Append(option);
+                content.AppendLine();
             }
-            File.WriteAllText(settingsFile, srzString.ToString());
+            File.WriteAllText(settingsFile, content.ToString());
         }
 
         public IList<LicenseOption> Read()
@@ -49,13 +49,13 @@ namespace Rendario.Applications.Perseus.Licensing
                 {
                     // A read or parse failure leaves options null, which falls through to granting
                     // every option.
-                    var srz = File.ReadAllLines(settingsFile);
+                    var lines = File.ReadAllLines(settingsFile);
                     options = new List<LicenseOption>();
-                    foreach (var option in srz)
+                    foreach (var line in lines)
                     {
                         // Blank and unknown lines are skipped; an existing file with no valid
                         // lines gives an empty list, not all options.
-                        if (!string.IsNullOrEmpty(option) && Enum.TryParse(option, out LicenseOptionName licenseOption))
+                        if (!string.IsNullOrEmpty(line) && Enum.TryParse(line, out LicenseOptionName licenseOption))
                         {
                             options.Add(new LicenseOption(licenseOption, true, false, null));
                         }
